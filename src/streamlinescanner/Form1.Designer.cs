@@ -555,6 +555,16 @@ namespace StreamlineScanner
         {
         }
 
+        private void update_table(string[][] devices)
+        {
+            listView2.Items.Clear();
+            foreach (var device in devices)
+            {
+                listView2.Items.Add(new ListViewItem(device));
+            }
+            update_dropdownboxes();
+        }
+
         private void update_dropdownboxes()
         {
             var array = cbarray;
