@@ -493,6 +493,7 @@ namespace StreamlineScanner
                                 if (slc.unregisterClient(current.SubItems[1].Text, current.SubItems[2].Text) == 0)
                                 {
                                     listView2.Items.Remove(current);
+                                    update_dropdownboxes();
                                 }
                             }
                             while (enumerator.MoveNext());
