@@ -50,14 +50,31 @@ namespace StreamlineScanner
             var query = Encoding.UTF8.GetBytes("scan");
             while (running)
             {
-                scanner.Send(query, query.Length, target);
+                try
+                {
+                    scanner.Send(query, query.Length, target);
+                }
+                catch (SocketException)
+                {
+                    // no route to the target: this round finds nothing
+                }
                 var answers = new Dictionary<string, string[]>();
                 var end = DateTime.Now.AddSeconds(2);
                 while (running && DateTime.Now < end)
                 {
                     if (!scanner.Client.Poll(100000, SelectMode.SelectRead)) continue;
                     var from = new IPEndPoint(IPAddress.Any, 0);
-                    var answer = Encoding.UTF8.GetString(scanner.Receive(ref from)).Split('\t');
+                    byte[] data;
+                    try
+                    {
+                        data = scanner.Receive(ref from);
+                    }
+                    catch (SocketException)
+                    {
+                        // the target refused a scan (nothing listens there): wait for the next answer
+                        continue;
+                    }
+                    var answer = Encoding.UTF8.GetString(data).Split('\t');
                     var tuner = new[] { from.Address.ToString() }.Concat(answer).ToArray();
                     answers[tuner[0] + " " + tuner[1]] = tuner;
                 }
