@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
-using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
 
 namespace StreamlineScanner
@@ -87,17 +86,17 @@ namespace StreamlineScanner
 
         public Form1()
         {
-            var flag = false;
+            var initialized = false;
             try
             {
                 scan = null;
                 cbarray = null;
                 InitializeComponent();
-                flag = true;
+                initialized = true;
             }
             finally
             {
-                if (!flag)
+                if (!initialized)
                 {
                     base.Dispose(true);
                 }
@@ -116,10 +115,9 @@ namespace StreamlineScanner
             return 0;
         }
 
-        [HandleProcessCorruptedStateExceptions]
-        protected override void Dispose(bool A_0)
+        protected override void Dispose(bool disposing)
         {
-            if (!A_0)
+            if (!disposing)
             {
                 base.Dispose(false);
                 return;
@@ -136,13 +134,8 @@ namespace StreamlineScanner
 
         private void ReleaseResources()
         {
-            var scanner = scan;
-            if (scanner != null)
-            {
-                scanner.stopscan();
-            }
-            var container = components;
-            container?.Dispose();
+            scan?.stopscan();
+            components?.Dispose();
         }
 
         public unsafe void delEntry(sbyte* ip, int id, sbyte* serial) => listView1.BeginInvoke(new EntryDelDelegate(setdelEntry), new object[]
