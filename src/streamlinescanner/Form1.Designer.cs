@@ -147,15 +147,15 @@ namespace StreamlineScanner
 
         public void setdelEntry(string ip, string id, string serial)
         {
-            var num = 0;
-            foreach (ListViewItem obj in listView1.Items)
+            var index = 0;
+            foreach (ListViewItem item in listView1.Items)
             {
-                if (obj.SubItems[0].Text == ip && obj.SubItems[1].Text == id)
+                if (item.SubItems[0].Text == ip && item.SubItems[1].Text == id)
                 {
-                    listView1.Items.RemoveAt(num);
+                    listView1.Items.RemoveAt(index);
                     break;
                 }
-                num++;
+                index++;
             }
         }
 
@@ -180,23 +180,23 @@ namespace StreamlineScanner
         {
             if ((int)update == 1)
             {
-                foreach (ListViewItem listViewItem in listView1.Items)
+                foreach (ListViewItem item in listView1.Items)
                 {
-                    if (listViewItem.SubItems[0].Text == ip && listViewItem.SubItems[1].Text == id)
+                    if (item.SubItems[0].Text == ip && item.SubItems[1].Text == id)
                     {
-                        listViewItem.SubItems[3].Text = clients;
+                        item.SubItems[3].Text = clients;
                         return;
                     }
                 }
             }
-            var listViewItem2 = new ListViewItem(ip);
-            listViewItem2.SubItems.Add(id);
-            listViewItem2.SubItems.Add(devicename);
-            listViewItem2.SubItems.Add(clients);
-            listViewItem2.SubItems.Add(capabilities);
-            listViewItem2.SubItems.Add(serial);
-            listViewItem2.SubItems.Add(connected);
-            listView1.Items.Add(listViewItem2);
+            var newItem = new ListViewItem(ip);
+            newItem.SubItems.Add(id);
+            newItem.SubItems.Add(devicename);
+            newItem.SubItems.Add(clients);
+            newItem.SubItems.Add(capabilities);
+            newItem.SubItems.Add(serial);
+            newItem.SubItems.Add(connected);
+            listView1.Items.Add(newItem);
         }
 
         public void InitializeComponent()
@@ -496,20 +496,20 @@ namespace StreamlineScanner
             }
             else
             {
-                var selectedItems2 = listView1.SelectedItems;
-                if (selectedItems2.Count > 0)
+                var selectedItems = listView1.SelectedItems;
+                if (selectedItems.Count > 0)
                 {
-                    var dialogResult2 = MessageBox.Show("Do you want to connect the selected device to your system?", "Connect",
+                    var dialogResult = MessageBox.Show("Do you want to connect the selected device to your system?", "Connect",
                         MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
-                    if (dialogResult2 == DialogResult.Yes)
+                    if (dialogResult == DialogResult.Yes)
                     {
-                        var enumerator = selectedItems2.GetEnumerator();
+                        var enumerator = selectedItems.GetEnumerator();
                         if (enumerator.MoveNext())
                         {
                             do
                             {
-                                var current2 = (ListViewItem)enumerator.Current;
-                                slc.registerClient(current2.SubItems[0].Text, current2.SubItems[1].Text);
+                                var current = (ListViewItem)enumerator.Current;
+                                slc.registerClient(current.SubItems[0].Text, current.SubItems[1].Text);
                             }
                             while (enumerator.MoveNext());
                         }
@@ -742,22 +742,21 @@ namespace StreamlineScanner
 
         private void manualConnectButton_Click(object sender, EventArgs e)
         {
-            var manualConnectForm = new ManualConnectForm();
-            manualForm = manualConnectForm;
-            manualConnectForm.ShowDialog();
-            var iPAddress = manualForm.getIPAddress();
-            if (iPAddress != "")
+            manualForm = new ManualConnectForm();
+            manualForm.ShowDialog();
+            var address = manualForm.getIPAddress();
+            if (address != "")
             {
                 string ip;
                 string port;
-                if (iPAddress.IndexOf(":") >= 0)
+                if (address.IndexOf(":") >= 0)
                 {
-                    port = iPAddress.Substring(iPAddress.IndexOf(":") + 1);
-                    ip = iPAddress.Substring(0, iPAddress.IndexOf(":"));
+                    port = address.Substring(address.IndexOf(":") + 1);
+                    ip = address.Substring(0, address.IndexOf(":"));
                 }
                 else
                 {
-                    ip = iPAddress;
+                    ip = address;
                     port = "0";
                 }
                 slc.registerClient(ip, port);
