@@ -561,12 +561,11 @@ namespace StreamlineScanner
 
         private void update_dropdownboxes()
         {
-            var array = cbarray;
-            if (array != null)
+            if (cbarray != null)
             {
-                foreach (var obj in array)
+                foreach (var comboBox in cbarray)
                 {
-                    obj?.Dispose();
+                    comboBox?.Dispose();
                 }
 
                 cbarray = null;
@@ -575,55 +574,48 @@ namespace StreamlineScanner
             {
                 cbarray = new ComboBox[listView2.Items.Count];
             }
-            var rectangle=new Rectangle();
             if (0 < listView2.Items.Count)
             {
-                var num = 0;
+                var index = 0;
                 do
                 {
-                    rectangle = listView2.Items[num].SubItems[3].Bounds;
-                    int num2 = Convert.ToInt32(listView2.Items[num].SubItems[4].Text);
-                    var comboBox = new ComboBox();
-                    cbx = comboBox;
-                    cbarray[num] = comboBox;
-                    if ((num2 & 4) != 0)
+                    var rectangle = listView2.Items[index].SubItems[3].Bounds;
+                    var capabilities = Convert.ToInt32(listView2.Items[index].SubItems[4].Text);
+                    cbx = new ComboBox();
+                    cbarray[index] = cbx;
+                    if ((capabilities & 4) != 0)
                     {
                         cbx.Items.Add("DVB-C");
                     }
-                    if ((num2 & 2) != 0)
+                    if ((capabilities & 2) != 0)
                     {
                         cbx.Items.Add("DVB-T");
                     }
-                    if ((num2 & 65536) != 0)
+                    if ((capabilities & 65536) != 0)
                     {
                         cbx.Items.Add("DVB-S/S2");
                     }
-                    if ((num2 & 128) != 0)
+                    if ((capabilities & 128) != 0)
                     {
                         cbx.Items.Add("ATSC");
                     }
-                    if ((num2 & 8) != 0)
+                    if ((capabilities & 8) != 0)
                     {
                         cbx.Items.Add("ISDB-T");
                     }
-                    cbx.Text = listView2.Items[num].SubItems[3].Text;
-                    var size = new System.Drawing.Size(rectangle.X, rectangle.Y);
-                    var point = new System.Drawing.Point(size);
-                    cbx.Location = point;
-                    var size2 = new System.Drawing.Size(rectangle.Width, rectangle.Bottom);
-                    cbx.Size = size2;
+                    cbx.Text = listView2.Items[index].SubItems[3].Text;
+                    cbx.Location = new System.Drawing.Point(rectangle.X, rectangle.Y);
+                    cbx.Size = new System.Drawing.Size(rectangle.Width, rectangle.Bottom);
                     cbx.DropDownStyle = ComboBoxStyle.DropDownList;
-                    var padding = new Padding(0);
-                    cbx.Margin = padding;
-                    var font = new System.Drawing.Font("Arial", 6.75f, FontStyle.Regular, GraphicsUnit.Point, 0);
-                    cbx.Font = font;
+                    cbx.Margin = new Padding(0);
+                    cbx.Font = new System.Drawing.Font("Arial", 6.75f, FontStyle.Regular, GraphicsUnit.Point, 0);
                     listView2.Controls.Add(cbx);
                     cbx.Show();
                     cbx.Visible = true;
                     cbx.SelectedIndexChanged += comboBox1_SelectedIndexChanged;
                     cbx.SelectionChangeCommitted += comboBox1_SelectionChangeCommitted;
-                    num++;
-                } while (num < listView2.Items.Count);
+                    index++;
+                } while (index < listView2.Items.Count);
             }
         }
 
@@ -691,30 +683,27 @@ namespace StreamlineScanner
 
         private void comboBox1_SelectionChangeCommitted(object sender, EventArgs e)
         {
-            var num = 0;
-            var array = cbarray;
+            var index = 0;
             ComboBox comboBox = null;
-            var num4 = 0;
-            while (num4 < array.Length)
+            while (index < cbarray.Length)
             {
-                if (array[num4] == sender)
+                if (cbarray[index] == sender)
                 {
-                    comboBox = array[num4];
+                    comboBox = cbarray[index];
                     break;
                 }
-                num++;
-                num4++;
+                index++;
             }
             if (comboBox == null)
             {
                 return;
             }
             if (MessageBox.Show(
-                    "Do you really want to change the device mode to " + comboBox.Text + "?", Convert.ToString(num),
+                    "Do you really want to change the device mode to " + comboBox.Text + "?", Convert.ToString(index),
                     MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) ==
                 DialogResult.Yes)
             {
-                listView2.Items[num].SubItems[3].Text = comboBox.Text;
+                listView2.Items[index].SubItems[3].Text = comboBox.Text;
                 foreach (var process in Process.GetProcessesByName("ehrecvr"))
                 {
                     process.Kill();
@@ -727,12 +716,12 @@ namespace StreamlineScanner
                 {
                     process.Kill();
                 }
-                slc.UpdateDeviceMode(listView2.Items[num].SubItems[1].Text, listView2.Items[num].SubItems[2].Text,
-                    listView2.Items[num].SubItems[3].Text);
+                slc.UpdateDeviceMode(listView2.Items[index].SubItems[1].Text, listView2.Items[index].SubItems[2].Text,
+                    listView2.Items[index].SubItems[3].Text);
             }
             else
             {
-                comboBox.Text = listView2.Items[num].SubItems[3].Text;
+                comboBox.Text = listView2.Items[index].SubItems[3].Text;
             }
         }
 
