@@ -619,7 +619,7 @@ namespace StreamlineScanner
             }
         }
 
-        private unsafe void tabControl1_SelectedIndexChanged(object sender, EventArgs e)
+        private void tabControl1_SelectedIndexChanged(object sender, EventArgs e)
         {
             switch (tabControl1.SelectedIndex)
             {
